@@ -19,9 +19,18 @@ namespace PelnoRio
     {
     }
 
+    /// <summary>One outcome row; the result view binds these.</summary>
     public sealed class StepView
     {
+        /// <summary>
+        /// False turns the row's dot amber through the template's trigger, and any false row makes
+        /// ShowSteps offer a retry.
+        /// </summary>
         public bool Ok { get; init; }
+        /// <summary>
+        /// Shown in bold just before Words; every producer ends it with a full stop and starts
+        /// Words with a space, so the template's two Runs read as one sentence.
+        /// </summary>
         public string Name { get; init; } = "";
         public string Words { get; init; } = "";
         /// <summary>

@@ -37,22 +37,6 @@ using Path = System.IO.Path;
 // itself sets up djay Pro and the Pioneer driver.
 namespace PelnoRio
 {
-    /// <summary>One outcome row; the result view binds these.</summary>
-    class StepView
-    {
-        /// <summary>
-        /// Shown in bold just before Words; every producer ends it with a full stop and starts
-        /// Words with a space, so the template's two Runs read as one sentence.
-        /// </summary>
-        public string Name { get; set; } = "";
-        public string Words { get; set; } = "";
-        /// <summary>
-        /// False turns the row's dot amber through the template's trigger, and any false row makes
-        /// ShowSteps offer a retry.
-        /// </summary>
-        public bool Ok { get; set; }
-    }
-
     public partial class MainWindow : Window
     {
         const string Product = "QUAROZA Bridge";
@@ -196,6 +180,22 @@ namespace PelnoRio
             if (canvas.IsLoaded) Lay();
         }
 
+        /// <summary>
+        /// Slides the element's TranslateTransform up from distance units below to 0, starting delay
+        /// seconds in; the start offset is set first, so the element never shows at its final place
+        /// before its delay has run out.
+        /// </summary>
+        static void Rise(FrameworkElement element, double delay, double distance)
+        {
+            var shift = (TranslateTransform)element.RenderTransform;
+            shift.Y = distance;
+            shift.BeginAnimation(TranslateTransform.YProperty, new DoubleAnimation(distance, 0, TimeSpan.FromSeconds(0.9))
+            {
+                BeginTime = TimeSpan.FromSeconds(delay),
+                EasingFunction = new CubicEase { EasingMode = EasingMode.EaseOut }
+            });
+        }
+
         void SetProgress(double share, string words)
         {
             Status.Text = words;
@@ -324,7 +324,7 @@ namespace PelnoRio
                 {
                     ShowSteps(new List<StepView>
                     {
-                        new() { Name = "This installer", Words = "is a preview without the program inside. Nothing was installed.", Ok = false }
+                        new() { Name = "This installer", Words = " is a preview without the program inside. Nothing was installed.", Ok = false }
                     }, installed: false);
                     return;
                 }
@@ -341,7 +341,7 @@ namespace PelnoRio
                 // false, which means no retry button and a Close label.
                 ShowSteps(new List<StepView>
                 {
-                    new() { Name = "Something went wrong.", Words = err.Message, Ok = false }
+                    new() { Name = "Something went wrong.", Words = " " + err.Message, Ok = false }
                 }, installed: false);
             }
             finally
