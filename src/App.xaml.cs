@@ -28,8 +28,8 @@ namespace PelnoRio
         /// </summary>
         public bool Ok { get; init; }
         /// <summary>
-        /// Shown in bold just before Words; every producer ends it with a full stop and starts
-        /// Words with a space, so the template's two Runs read as one sentence.
+        /// Shown in bold just before Words, which every producer starts with a space, so the
+        /// template's two Runs read as one sentence.
         /// </summary>
         public string Name { get; init; } = "";
         public string Words { get; init; } = "";

@@ -287,6 +287,7 @@ namespace PelnoRio
             RecordAgreement();
             busy = true;
             Show(Working);
+            bool changed = false;                 // Unpack may have removed or half-written the old install
             try
             {
                 // A short pause lets the working panel's fade begin before the progress bar moves.
@@ -318,6 +319,7 @@ namespace PelnoRio
                 // Progress<T> captures the UI context, so SetProgress runs on the UI thread; the
                 // unpack share of 0–1 maps to 0.10–0.80 of the bar, so 0.5 becomes 0.45.
                 var two = new Progress<double>(share => SetProgress(0.10 + 0.70 * share, "Putting the program in place"));
+                changed = true;
                 // False means either no embedded payload exists or the executable is missing
                 // afterwards; both cases are reported as not installed.
                 if (!await Task.Run(() => Unpack(two)))
@@ -337,12 +339,13 @@ namespace PelnoRio
             }
             catch (Exception err)
             {
-                // Any exception from stopping, unpacking or setup ends up here with installed
-                // false, which means no retry button and a Close label.
+                // Any exception from stopping, unpacking or setup ends up here; once unpacking has
+                // begun it counts as installed, so the heading doesn't say nothing changed and a
+                // retry is offered.
                 ShowSteps(new List<StepView>
                 {
                     new() { Name = "Something went wrong.", Words = " " + err.Message, Ok = false }
-                }, installed: false);
+                }, installed: changed);
             }
             finally
             {
@@ -374,6 +377,7 @@ namespace PelnoRio
             busy = true;
             // Reruns only the setup step, because the program is already unpacked.
             try { ShowSteps(await Task.Run(RunSetup), installed: true); }
+            catch (Exception err) { ShowSteps(new List<StepView> { new() { Name = "Something went wrong.", Words = " " + err.Message, Ok = false } }, installed: true); }
             finally { busy = false; }
         }
 
@@ -581,7 +585,7 @@ namespace PelnoRio
             // Any stale result is removed first, as in RunLicense.
             try { File.Delete(result); } catch { }
             // Waits at most two minutes; a failure to start the program is not caught here and
-            // reaches the catch in Install.
+            // reaches the catch in Install or Again.
             using (var setup = Process.Start(new ProcessStartInfo(Exe, "--setup")
             {
                 WorkingDirectory = Target, UseShellExecute = false, CreateNoWindow = true
