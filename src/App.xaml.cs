@@ -4,18 +4,10 @@
  */
 namespace PelnoRio
 {
-    using System.IO.Compression;
-    using System.Net.Http;
-    using System.Security.Cryptography;
-    using System.Security.Principal;
-    using System.Text.Json;
-    using System.Text.Json.Nodes;
     using System.Windows;
     using System.Windows.Media;
-    using System.Windows.Media.Animation;
-    using System.Windows.Media.Effects;
 
-    public partial class App : System.Windows.Application
+    public partial class App : Application
     {
     }
 
@@ -41,8 +33,8 @@ namespace PelnoRio
         /// <summary>
         /// Each read builds a new brush, green when Ok, amber otherwise, matching Mark.
         /// </summary>
-        public System.Windows.Media.Brush MarkBrush => Ok
-            ? new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(61, 220, 151))
-            : new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(255, 176, 32));
+        public Brush MarkBrush => Ok
+            ? new SolidColorBrush(Color.FromRgb(61, 220, 151))
+            : new SolidColorBrush(Color.FromRgb(255, 176, 32));
     }
 }
