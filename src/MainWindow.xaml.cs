@@ -145,10 +145,10 @@ namespace PelnoRio
                 {
                     // Heights fall between 25% and 95% of the canvas, and each bar is centred
                     // vertically below.
-                    double top = height * (0.25 + 0.70 * random.NextDouble());
+                    double barHeight = height * (0.25 + 0.70 * random.NextDouble());
                     var b = new Rectangle
                     {
-                        Width = bar, Height = top,
+                        Width = bar, Height = barHeight,
                         RadiusX = bar / 2, RadiusY = bar / 2,
                         Fill = new SolidColorBrush(color), Opacity = opacity,
                         RenderTransformOrigin = new Point(0.5, 0.5),
@@ -157,7 +157,7 @@ namespace PelnoRio
                     // Centres the bar in its slot; with pitch 20 and bar 10.4 it starts 4.8 units
                     // in.
                     Canvas.SetLeft(b, i * pitch + (pitch - bar) / 2);
-                    Canvas.SetTop(b, (height - top) / 2);
+                    Canvas.SetTop(b, (height - barHeight) / 2);
                     canvas.Children.Add(b);
                     // Scale runs from a random 0.18–0.38 up to full height and back, each half
                     // lasting 0.42–0.92 s; the initial 0.2 scale holds until a BeginTime of
@@ -317,11 +317,11 @@ namespace PelnoRio
                 SetProgress(0.10, "Putting the program in place");
                 // Progress<T> captures the UI context, so SetProgress runs on the UI thread; the
                 // unpack share of 0–1 maps to 0.10–0.80 of the bar, so 0.5 becomes 0.45.
-                var two = new Progress<double>(share => SetProgress(0.10 + 0.70 * share, "Putting the program in place"));
+                var progress = new Progress<double>(share => SetProgress(0.10 + 0.70 * share, "Putting the program in place"));
                 changed = true;
                 // False means either no embedded payload exists or the executable is missing
                 // afterwards; both cases are reported as not installed.
-                if (!await Task.Run(() => Unpack(two)))
+                if (!await Task.Run(() => Unpack(progress)))
                 {
                     ShowSteps(new List<StepView>
                     {
