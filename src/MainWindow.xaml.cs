@@ -98,13 +98,13 @@ namespace PelnoRio
         void Arrive()
         {
             // The grid: fine, quiet substance the light lifts against.
-            for (int x = 0; x <= 910; x += 46)
-                GridLines.Children.Add(new Line { X1 = x, X2 = x, Y1 = 0, Y2 = 610,
+            for (int x = 0; x <= Width; x += 46)
+                GridLines.Children.Add(new Line { X1 = x, X2 = x, Y1 = 0, Y2 = Height,
                                                  Stroke = Brushes.White, StrokeThickness = 1 });
             // Lines every 46 units across the fixed 910 by 610 window: x runs 0 to 874, giving 20
             // vertical lines, and y runs 0 to 598, giving 14 horizontal lines.
-            for (int y = 0; y <= 610; y += 46)
-                GridLines.Children.Add(new Line { X1 = 0, X2 = 910, Y1 = y, Y2 = y,
+            for (int y = 0; y <= Height; y += 46)
+                GridLines.Children.Add(new Line { X1 = 0, X2 = Width, Y1 = y, Y2 = y,
                                                  Stroke = Brushes.White, StrokeThickness = 1 });
             // Three screens of moving bars, the centre one in the window's blue.
             Bars(BarsLeft, 9, Color.FromRgb(242, 238, 230), 0.55);
@@ -118,7 +118,7 @@ namespace PelnoRio
             Rise(Words, 0, 26);
             // Pulses the glow forever between 0.62 and its resting XAML opacity of 0.38, so the
             // animation starts without a jump.
-            Glow.BeginAnimation(OpacityProperty, new DoubleAnimation(0.38, 0.62, TimeSpan.FromSeconds(3.2))
+            Glow.BeginAnimation(OpacityProperty, new DoubleAnimation(Glow.Opacity, 0.62, TimeSpan.FromSeconds(3.2))
             {
                 AutoReverse = true, RepeatBehavior = RepeatBehavior.Forever,
                 EasingFunction = new SineEase { EasingMode = EasingMode.EaseInOut }
